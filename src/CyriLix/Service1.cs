@@ -125,10 +125,10 @@ namespace CyriLix
                     string uid = pid + crmuid;
                     string Easygo_Update = "";
                     if (FunctionClassObj.StringToInt(dtComp.Rows[0]["Use_Easygo"].ToString()) == 1)
-                        Easygo_Update = " GO UPDATE EasyGO_CDR SET cCrm_unique_ID='" + SqlText(ExtentionNo) + "' WHERE phone_no='" + SqlText(ExtentionNo) + "'";
+                        Easygo_Update = "; UPDATE EasyGO_CDR SET cCrm_unique_ID='" + SqlText(ExtentionNo) + "' WHERE phone_no='" + SqlText(ExtentionNo) + "'";
                     FunctionClassObj.ExecuteCommand("Update Admin_Extention_Master SET crm_unique_id_ext='" + SqlText(uid) + "',ELVARO_Master_Id=" + FunctionClassObj.StringToInt(Master_Id) + " WHERE Extention_No='" + SqlText(ExtentionNo) + "' " + Easygo_Update);
 
-                    var request = (HttpWebRequest)WebRequest.Create("https://fcm.googleapis.com/fcm/send");
+                    var request = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["FcmUrl"]);
 
                     request.ContentType = "application/json";
                     request.Headers.Add(HttpRequestHeader.Authorization, "key=" + dtComp.Rows[0]["Auth_Key"].ToString());

@@ -1074,6 +1074,8 @@ public class FunctionClass
                     smtp.EnableSsl = true;
                 if (smtpPort.Trim() == "")
                     smtp.Port = 587;
+                else
+                    smtp.Port = Convert.ToInt32(smtpPort);
 
                 smtp.Send(objMailMessage);
             }
@@ -1118,6 +1120,8 @@ public class FunctionClass
                     smtp.EnableSsl = true;
                 if (smtpPort.Trim() == "")
                     smtp.Port = 587;
+                else
+                    smtp.Port = Convert.ToInt32(smtpPort);
 
                 smtp.Send(objMailMessage);
             }
