@@ -165,7 +165,6 @@ namespace CyriLix.Tests
         [Fact]
         public void UrlsAreReadInTheBackgroundAndNullsQuoted()
         {
-            Setup(StandIns.ServerKey, 0);
             Service1 service = StoppedService();
             Assert.Equal("Message sent to 123", service.ExecuteURLInBackground("http://127.0.0.1:18085/sms?to=123&text=hi"));
             Assert.StartsWith("ELVARO ERROR :", service.ExecuteURLInBackground("http://127.0.0.1:18085/none"));
