@@ -28,18 +28,18 @@ namespace Gateway
                 int status = 200;
                 if (request.HttpMethod == "POST" && request.Url.AbsolutePath == "/fcm/send")
                 {
-                    string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
+                    JObject message = JObject.Parse(new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd());
                     if (request.Headers["Authorization"] != "key=" + args[1])
                     {
                         status = 401;
                         answer = "Unauthorized";
                     }
-                    else if (JObject.Parse(body)["to"] == null)
+                    else if (message["to"] == null)
                         answer = "{\"multicast_id\":" + ++messageId + ",\"success\":0,\"failure\":1,\"canonical_ids\":0,\"results\":[{\"error\":\"MissingRegistration\"}]}";
                     else
                     {
                         answer = "{\"multicast_id\":" + ++messageId + ",\"success\":1,\"failure\":0,\"canonical_ids\":0,\"results\":[{\"message_id\":\"0:" + messageId + "\"}]}";
-                        Console.WriteLine("FCM " + JObject.Parse(body).ToString(Formatting.None));
+                        Console.WriteLine("FCM " + message.ToString(Formatting.None));
                     }
                 }
                 else if (request.Url.AbsolutePath == "/sms" && !string.IsNullOrEmpty(request.QueryString["to"]))

@@ -64,10 +64,15 @@ namespace SqlServer
             lock (dbLock)
             {
                 Console.WriteLine(sql.Trim());
-                List<string> parts = Split(sql);
-                for (int i = 0; i < parts.Count; )
-                    Run(parts, ref i, true, results);
+                Execute(sql, results);
             }
+        }
+
+        static void Execute(string sql, List<Result> results)
+        {
+            List<string> parts = Split(sql);
+            for (int i = 0; i < parts.Count; )
+                Run(parts, ref i, true, results);
         }
 
         // splits a batch into statements: at ';' and at the words that start one, outside (), strings and CASE
@@ -249,10 +254,7 @@ namespace SqlServer
             Dictionary<string, string> arguments = new Dictionary<string, string>();
             for (int i = 0; i < names.Length; i++)
                 arguments[names[i]] = i < values.Count && values[i] != "" ? values[i] : "NULL";
-            string body = Regex.Replace(procedure[1], @"@\w+", p => arguments.ContainsKey(p.Value.ToLower()) ? arguments[p.Value.ToLower()] : p.Value);
-            List<string> parts = Split(body);
-            for (int i = 0; i < parts.Count; )
-                Run(parts, ref i, true, results);
+            Execute(Regex.Replace(procedure[1], @"@\w+", p => arguments.ContainsKey(p.Value.ToLower()) ? arguments[p.Value.ToLower()] : p.Value), results);
         }
 
         // splits at a separator outside strings and ()
@@ -501,7 +503,7 @@ namespace SqlServer
                     object value = row[i];
                     string type = result.Types[i];
                     if (value == null)
-                        writer.Write(type == "NVARCHAR" || type == null ? new byte[] { 0xFF, 0xFF } : new byte[] { 0 });
+                        writer.Write(type == "NVARCHAR" ? new byte[] { 0xFF, 0xFF } : new byte[] { 0 });
                     else if (type == "INT")
                     {
                         writer.Write((byte)4);
