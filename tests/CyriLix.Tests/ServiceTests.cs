@@ -77,6 +77,8 @@ namespace CyriLix.Tests
                 Thread.Sleep(2500);
             }
             finally { Stop(service); }
+            // a poll begun before the stop ends before the rows are read
+            Thread.Sleep(1000);
 
             string[] messages = StandIns.Lines(standIns.Gateway).Skip(sent).ToArray();
             DataRow extension = Extension();

@@ -23,6 +23,8 @@ namespace CyriLix.Tests
         {
             Start("mono", "SqlServer.exe 11433 " + database + " Database.sql", new List<string>(), 11433);
             Start("mono", "Gateway.exe 18085 " + ServerKey, Gateway, 18085);
+            // the tests count the gateway's messages after its first line
+            Wait(() => Lines(Gateway).Length > 0);
             Start("/usr/bin/python3", "-u -m aiosmtpd -n -l 127.0.0.1:" + SmtpPort, Smtp, SmtpPort);
         }
 
