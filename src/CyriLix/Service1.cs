@@ -27,7 +27,7 @@ namespace CyriLix
             EventLog.Log = System.Configuration.ConfigurationManager.AppSettings["ServiceName"];
             if (!string.IsNullOrEmpty(Convert.ToString(System.Configuration.ConfigurationManager.AppSettings["TracingFolder"])))
                 sTracingFolder = System.Configuration.ConfigurationManager.AppSettings["TracingFolder"].ToString();
-            if (!Directory.Exists(sTracingFolder))
+            if (sTracingFolder != "" && !Directory.Exists(sTracingFolder))
                 Directory.CreateDirectory(sTracingFolder);
 
             timer1 = new System.Timers.Timer();
@@ -125,7 +125,7 @@ namespace CyriLix
                     string uid = pid + crmuid;
                     string Easygo_Update = "";
                     if (FunctionClassObj.StringToInt(dtComp.Rows[0]["Use_Easygo"].ToString()) == 1)
-                        Easygo_Update = "; UPDATE EasyGO_CDR SET cCrm_unique_ID='" + SqlText(ExtentionNo) + "' WHERE phone_no='" + SqlText(ExtentionNo) + "'";
+                        Easygo_Update = "; UPDATE EasyGO_CDR SET cCrm_unique_ID='" + SqlText(uid) + "' WHERE phone_no='" + SqlText(PhoneNo) + "'";
                     FunctionClassObj.ExecuteCommand("Update Admin_Extention_Master SET crm_unique_id_ext='" + SqlText(uid) + "',ELVARO_Master_Id=" + FunctionClassObj.StringToInt(Master_Id) + " WHERE Extention_No='" + SqlText(ExtentionNo) + "' " + Easygo_Update);
 
                     var request = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["FcmUrl"]);
@@ -195,8 +195,11 @@ namespace CyriLix
         protected override void OnStart(string[] args)
         {
             traceWithTime("Start");
-            GetThread = new Thread(CallAPI);
-            GetThread.Start();
+            if (GetThread == null || !GetThread.IsAlive)
+            {
+                GetThread = new Thread(CallAPI);
+                GetThread.Start();
+            }
         }
 
         protected override void OnStop()
@@ -217,7 +220,7 @@ namespace CyriLix
         private void InitializeComponent()
         {
             components = new System.ComponentModel.Container();
-            this.ServiceName = "Service1";
+            this.ServiceName = System.Configuration.ConfigurationManager.AppSettings["ServiceName"];
         }
     }
     public class Record

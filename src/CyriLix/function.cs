@@ -123,8 +123,14 @@ public class FunctionClass
         DataTable dt = new DataTable();
 
         odbcCon.Open();
-        dt.Load(cmd.ExecuteReader());
-        odbcCon.Close();
+        try
+        {
+            dt.Load(cmd.ExecuteReader());
+        }
+        finally
+        {
+            odbcCon.Close();
+        }
 
         return dt;
     }
@@ -487,7 +493,9 @@ public class FunctionClass
                 if ((c < '0' || c > '9') && c != '.' && c != '-')
                     return 0;
             }
-            return Convert.ToDecimal(Value);
+            decimal result;
+            decimal.TryParse(Value, out result);
+            return result;
         }
         else
             return 0;
@@ -506,7 +514,9 @@ public class FunctionClass
                 if ((c < '0' || c > '9') && c != '.' && c != '-')
                     return 0;
             }
-            return Convert.ToInt32(Value);
+            int result;
+            int.TryParse(Value, out result);
+            return result;
         }
     }
     // Converts String to PhoneNo
@@ -690,7 +700,7 @@ public class FunctionClass
                         if (columnValue == "")
                         { colValue = "''"; }
                         else
-                            colValue = "'" + columnValue + "'";
+                            colValue = "'" + SqlText(columnValue) + "'";
                         break;
                     case "System.DateTime":
                         if (columnValue == "")
@@ -703,6 +713,10 @@ public class FunctionClass
                             colValue = "'" + DateTime.Parse(columnValue).ToString("MM/dd/yyyy") + "'";
                         break;
                     default:
+                        if (columnValue == "")
+                        { colValue = "NULL"; }
+                        else
+                            colValue = "'" + SqlText(columnValue) + "'";
                         break;
                 }
                 if (tableValues == "")
@@ -1025,7 +1039,7 @@ public class FunctionClass
         {
             if (!String.IsNullOrEmpty(emailServer))
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
 
                 MailMessage objMailMessage = new MailMessage();
                 objMailMessage.To.Add(emailTo);
@@ -1038,12 +1052,14 @@ public class FunctionClass
                 smtp.Host = emailServer;
                 smtp.Credentials = new NetworkCredential(userName, password);
 
-                if (Convert.ToBoolean(dt.Rows[0]["Enable_Ssl"]) && dt.Rows[0]["Enable_Ssl"] != null)
+                if (dt.Rows[0]["Enable_Ssl"] != DBNull.Value && Convert.ToBoolean(dt.Rows[0]["Enable_Ssl"]))
                     smtp.EnableSsl = true;
                 if (dt.Rows[0]["SMTP_Port"].ToString() != "" && dt.Rows[0]["SMTP_Port"] != null)
                     smtp.Port = Convert.ToInt32(dt.Rows[0]["SMTP_Port"]);
                 smtp.Send(objMailMessage);
             }
+            else
+                return "Invalid E-Mail Server";
         }
         catch (Exception ex)
         {
@@ -1058,7 +1074,7 @@ public class FunctionClass
         {
             if (!String.IsNullOrEmpty(emailServer))
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
 
                 MailMessage objMailMessage = new MailMessage();
                 objMailMessage.To.Add(emailTo);
@@ -1079,6 +1095,8 @@ public class FunctionClass
 
                 smtp.Send(objMailMessage);
             }
+            else
+                return "Invalid E-Mail Server";
         }
         catch (Exception ex)
         {
@@ -1094,7 +1112,7 @@ public class FunctionClass
         {
             if (!String.IsNullOrEmpty(emailServer))
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
 
 
                 MailMessage objMailMessage = new MailMessage();
@@ -1123,8 +1141,17 @@ public class FunctionClass
                 else
                     smtp.Port = Convert.ToInt32(smtpPort);
 
-                smtp.Send(objMailMessage);
+                try
+                {
+                    smtp.Send(objMailMessage);
+                }
+                finally
+                {
+                    objMailMessage.Attachments.Dispose();
+                }
             }
+            else
+                return "Invalid E-Mail Server";
         }
         catch (Exception ex)
         {
@@ -1172,11 +1199,11 @@ public class FunctionClass
         StreamReader objReader = null;
         try
         {
-            if (string.IsNullOrEmpty(APIString) && string.IsNullOrEmpty(phoneNo))
+            if (string.IsNullOrEmpty(APIString) || string.IsNullOrEmpty(phoneNo))
                 result = "Invalid API String or Phone No";
             else
             {
-                string sendURL = string.Format(APIString,phoneNo,SMS);
+                string sendURL = string.Format(APIString,phoneNo,Uri.EscapeDataString(SMS));
 
                 HttpWebRequest objWebRequest = (HttpWebRequest)WebRequest.Create(sendURL);
                 HttpWebResponse objWebResponse = (HttpWebResponse)objWebRequest.GetResponse();
@@ -1207,11 +1234,11 @@ public class FunctionClass
         StreamReader objReader = null;
         try
         {
-            if ( string.IsNullOrEmpty(APIString) && string.IsNullOrEmpty(phoneNo))
+            if ( string.IsNullOrEmpty(APIString) || string.IsNullOrEmpty(phoneNo))
                 result = "Invalid API String or Phone No";
             else
             {
-                string sendURL = string.Format(APIString, phoneNo, SMS,scheduleDateTime);
+                string sendURL = string.Format(APIString, phoneNo, Uri.EscapeDataString(SMS),scheduleDateTime);
 
                 HttpWebRequest objWebRequest = (HttpWebRequest)WebRequest.Create(sendURL);
                 HttpWebResponse objWebResponse = (HttpWebResponse)objWebRequest.GetResponse();

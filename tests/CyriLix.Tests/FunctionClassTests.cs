@@ -53,26 +53,28 @@ namespace CyriLix.Tests
         public void RecordHelpersFindIdsDuplicatesAndInsertSubRecords()
         {
             Records("Record_Test");
+            db.AddColumn("Record_Test", "Active", "BIT");
             Assert.Equal(1, db.GenerateNewRecId("Record_Test", "Rec_Id"));
             DataTable sub = new DataTable();
             sub.Columns.Add("Name", typeof(string));
             sub.Columns.Add("Joined", typeof(DateTime));
             sub.Columns.Add("time_stamp", typeof(int));
-            sub.Rows.Add("Asha", new DateTime(2026, 12, 18), 5);
-            sub.Rows.Add("Ravi", new DateTime(2026, 1, 2), 6);
-            sub.Rows.Add("Skip", new DateTime(2026, 1, 3), 7);
+            sub.Columns.Add("Active", typeof(bool));
+            sub.Rows.Add("D'Souza", new DateTime(2026, 12, 18), 5, false);
+            sub.Rows.Add("Ravi", new DateTime(2026, 1, 2), 6, true);
+            sub.Rows.Add("Skip", new DateTime(2026, 1, 3), 7, true);
             db.InsertSubRecords("Record_Test", sub, "time_stamp < 7", "Rec_Id", "4");
 
-            DataTable rows = db.GetData("SELECT Rec_Id, Name, Joined, time_stamp FROM Record_Test ORDER BY time_stamp");
+            DataTable rows = db.GetData("SELECT Rec_Id, Name, Joined, time_stamp, Active FROM Record_Test ORDER BY time_stamp");
             Assert.Equal(2, rows.Rows.Count);
-            Assert.Equal(new object[] { 4, "Asha", new DateTime(2026, 12, 18), 5 }, rows.Rows[0].ItemArray);
+            Assert.Equal(new object[] { 4, "D'Souza", new DateTime(2026, 12, 18), 5, false }, rows.Rows[0].ItemArray);
             Assert.Equal(5, db.GenerateNewRecId("Record_Test", "Rec_Id"));
             Assert.True(db.CheckTimeStamp("Record_Test", 6));
             Assert.False(db.CheckTimeStamp("Record_Test", 7));
             Assert.True(db.CheckExisting("Record_Test", "Name = 'Ravi'", "Add", 0));
             Assert.False(db.CheckExisting("Record_Test", "Name = 'Ravi'", "Edit", 6));
             Assert.True(db.CheckExisting(null, "Record_Test", "Name = 'Ravi'", "Edit", 5));
-            Assert.Equal("Rec_Id,Name,Joined,time_stamp", db.getColumns("Record_Test"));
+            Assert.Equal("Rec_Id,Name,Joined,time_stamp,Active", db.getColumns("Record_Test"));
         }
 
         [Fact]
@@ -142,7 +144,7 @@ namespace CyriLix.Tests
             Assert.Contains("SMS to 9876543210 at 2026-12-18 10:00: later", StandIns.Lines(standIns.Gateway));
             Assert.Equal("Invalid API String or Phone No", db.SendSMS("", "", "hello"));
             Assert.Equal("Invalid API String or Phone No", db.SendSMS("", "", "hello", ""));
-            Assert.Equal("Error: no phone number given", db.SendSMS(api, "", "hello"));
+            Assert.Equal("Invalid API String or Phone No", db.SendSMS(api, "", "hello"));
 
             db.ExecuteCommand("DELETE FROM SMS_Log; DELETE FROM TMS_Ticket_Log");
             db.generateSMSLog("111,222,", "hello", "Sent", "agent1", "1");

@@ -90,6 +90,13 @@ namespace CyriLix.Tests
             Assert.Equal("Incoming", extension["CRM_State"]);
             Assert.StartsWith("1" + DateTime.Now.Year, extension["crm_unique_id_ext"].ToString());
             Assert.Equal(42, extension["ELVARO_Master_Id"]);
+
+            // a config without a tracing folder, in a domain of its own, still starts the service
+            string config = Path.GetTempFileName();
+            File.WriteAllText(config, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile).Replace("\"Trace\"", "\"\""));
+            AppDomain domain = AppDomain.CreateDomain("NoTracingFolder", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            try { domain.DoCallBack(() => StoppedService()); }
+            finally { AppDomain.Unload(domain); File.Delete(config); }
         }
 
         [Fact]
@@ -119,12 +126,12 @@ namespace CyriLix.Tests
         public void WithEasygoTheCdrIsUpdatedAndTheMessageStillSent()
         {
             Setup(StandIns.ServerKey, 1);
-            db.ExecuteCommand("INSERT INTO EasyGO_CDR(phone_no) VALUES('101')");
+            db.ExecuteCommand("INSERT INTO EasyGO_CDR(phone_no) VALUES('9876543210')");
             Service1 service = StoppedService();
             Call("9876543210", "device-easygo");
             service.CallAPI();
-            Assert.Equal("101", db.ExecuteScalarString("SELECT cCrm_unique_ID FROM EasyGO_CDR"));
             Assert.NotEqual("", Extension()["crm_unique_id_ext"].ToString());
+            Assert.Equal(Extension()["crm_unique_id_ext"], db.ExecuteScalarString("SELECT cCrm_unique_ID FROM EasyGO_CDR"));
             Assert.Contains("\"to\":\"device-easygo\"", StandIns.Lines(standIns.Gateway).Last());
         }
 
