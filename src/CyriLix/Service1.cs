@@ -51,7 +51,7 @@ namespace CyriLix
                 string timeStamp = DateTime.Now.ToString("hh:mm:ss ") + message;
                 File.AppendAllText(sTracingFolder + "\\log" + DateTime.Now.ToString("ddMMyyyy") + ".txt", timeStamp + System.Environment.NewLine);
             }
-            catch (Exception ex) { }
+            catch { }
         }
 
         private void Timer1_Elapsed(object sender, ElapsedEventArgs e)

@@ -305,7 +305,7 @@ public class FunctionClass
 
     public string DateToMDY(string dt)
     {
-        string[] strDate, strSplit;
+        string[] strDate;
 
         strDate = dt.Split('/');
         string str = dt.Replace('/', ' ');
@@ -339,8 +339,6 @@ public class FunctionClass
             dt = dt.Substring(0, dt.IndexOf(' '));
         strDate = dt.Split('/');
 
-        string str = dt.Replace('/', ' ');
-
         return (strDate[1] + "/" + strDate[0] + "/" + strDate[2]);
     }
 
@@ -348,7 +346,7 @@ public class FunctionClass
     // valid date and returns bool accordingly.
     public bool IsDate(string sDate)
     {
-        string[] amDate, amTime, amSplitDate, amSplitTime, amArray;
+        string[] amSplitDate;
 
         if (sDate.Trim() == "")
             return false;
@@ -522,7 +520,6 @@ public class FunctionClass
     // Converts String to PhoneNo
     public String StringToPhoneNo(string Value)
     {
-        string ch;
         Value = Value.Trim().Replace("-", "");
 
         if (Value != "")
