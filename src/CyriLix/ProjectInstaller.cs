@@ -46,8 +46,7 @@ namespace CyriLix
         public string GetServiceNameAppConfig(string serviceName)
         {
             System.Configuration.Configuration config = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Reflection.Assembly.GetAssembly(typeof(ProjectInstaller)).Location);
-            var name = config.AppSettings.Settings[serviceName].Value;
-            return name;
+            return config.AppSettings.Settings[serviceName].Value;
         }
     }
 }

@@ -25,8 +25,8 @@ namespace CyriLix
         {
             this.ServiceName = System.Configuration.ConfigurationManager.AppSettings["ServiceName"];
             EventLog.Log = System.Configuration.ConfigurationManager.AppSettings["ServiceName"];
-            if (!string.IsNullOrEmpty(Convert.ToString(System.Configuration.ConfigurationManager.AppSettings["TracingFolder"])))
-                sTracingFolder = System.Configuration.ConfigurationManager.AppSettings["TracingFolder"].ToString();
+            if (!string.IsNullOrEmpty(System.Configuration.ConfigurationManager.AppSettings["TracingFolder"]))
+                sTracingFolder = System.Configuration.ConfigurationManager.AppSettings["TracingFolder"];
             if (sTracingFolder != "" && !Directory.Exists(sTracingFolder))
                 Directory.CreateDirectory(sTracingFolder);
 
@@ -62,7 +62,6 @@ namespace CyriLix
                 {
                     if (!GetThread.IsAlive)
                     {
-                        GetThread = null;
                         GetThread = new Thread(CallAPI);
                         GetThread.Start();
                     }
@@ -71,7 +70,6 @@ namespace CyriLix
                 }
                 else
                 {
-                    GetThread = null;
                     GetThread = new Thread(CallAPI);
                     GetThread.Start();
                 }

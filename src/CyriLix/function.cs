@@ -178,7 +178,7 @@ public class FunctionClass
             {
                 OpenConnection();
                 command = new SqlCommand(sqlString, con);
-                noOfRows = Convert.ToInt32(command.ExecuteNonQuery());
+                noOfRows = command.ExecuteNonQuery();
                 tryAgain = true;
             }
             catch (SqlException ex)
@@ -654,13 +654,12 @@ public class FunctionClass
     // It generates SQL INSERT statements from a data table.
     public void InsertSubRecords(string dbTableName, DataTable dtSubRecords, string condition, string primaryFieldName, string primaryValue)
     {
-        string temp = "";
         string tableFields, tableValues, tableString, colValue;
-        string columnValue = temp;
-        tableString = temp;
-        tableValues = temp;
-        colValue = temp;
-        tableFields = temp;
+        string columnValue = "";
+        tableString = "";
+        tableValues = "";
+        colValue = "";
+        tableFields = "";
         dtSubRecords = FilterRecords(dtSubRecords, condition);
         if (primaryFieldName != "")
         {
@@ -670,9 +669,9 @@ public class FunctionClass
         for (int i = 0; i < dtSubRecords.Columns.Count; i++)
         {
             if (tableFields == "")
-                tableFields = "[" + dtSubRecords.Columns[i].ColumnName.ToString() + "]";
+                tableFields = "[" + dtSubRecords.Columns[i].ColumnName + "]";
             else
-                tableFields = tableFields + ", [" + dtSubRecords.Columns[i].ColumnName.ToString() + "]";
+                tableFields = tableFields + ", [" + dtSubRecords.Columns[i].ColumnName + "]";
         }
         for (int j = 0; j < dtSubRecords.Rows.Count; j++)
         {
