@@ -43,10 +43,10 @@ namespace CyriLix
             this.serviceProcessInstaller1.Password = null;
             Installers.Add(serviceProcessInstaller1);
         }
-        public string GetServiceNameAppConfig(string serviceName)
+        public string GetServiceNameAppConfig(string settingName)
         {
             System.Configuration.Configuration config = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Reflection.Assembly.GetAssembly(typeof(ProjectInstaller)).Location);
-            return config.AppSettings.Settings[serviceName].Value;
+            return config.AppSettings.Settings[settingName].Value;
         }
     }
 }
